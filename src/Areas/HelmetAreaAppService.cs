@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Authorization;
 using Volo.Abp.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.MultiTenancy;
-using Zalvotia.Ics.Helmet.Shared;
 using Zalvotia.Ics.Helmet.Areas;
 using Zalvotia.Ics.Helmet.Clients;
 

@@ -1,0 +1,3 @@
+namespace Zalvotia.Ics.Helmet.Localization;
+
+public class HelmetResource;
