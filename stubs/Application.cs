@@ -1,4 +1,4 @@
-// Stand-in for ABP's Ddd.Application, Authorization, ObjectMapping and AutoMapper packages (not served here); own code.
+// Stand-in for ABP's Ddd.Application, Authorization, ObjectMapping and AutoMapper packages.
 using System.Linq.Dynamic.Core;
 using System.Reflection;
 using System.Security.Claims;
@@ -81,11 +81,10 @@ namespace Volo.Abp.Application.Services
             ObjectMapperContext == null ? typeof(IObjectMapper) : typeof(IObjectMapper<>).MakeGenericType(ObjectMapperContext));
         protected ICurrentTenant CurrentTenant => ServiceProvider.GetRequiredService<ICurrentTenant>();
 
-        /// <summary>Passes when no policy is named or the signed-in principal holds it as a Permission claim.</summary>
         protected virtual Task CheckPolicyAsync(string policyName) =>
             string.IsNullOrEmpty(policyName) || (Thread.CurrentPrincipal as ClaimsPrincipal)?.HasClaim("Permission", policyName) == true
                 ? Task.CompletedTask
-                : throw new AbpAuthorizationException($"Authorization failed! Given policy has not granted: {policyName}");
+                : throw new AbpAuthorizationException($"Not granted: {policyName}");
     }
 
     public abstract class ReadOnlyAppService<TEntity, TEntityDto, TKey, TGetListInput>(IRepository<TEntity, TKey> repository)
@@ -178,7 +177,6 @@ namespace Volo.Abp.AutoMapper
         }
     }
 
-    /// <summary>One mapper configuration from the profiles of every added assembly, built (and validated) at start.</summary>
     public class AbpAutoMapperModule : AbpModule
     {
         public override void ConfigureServices(ServiceConfigurationContext context) => context.Services.AddTransient<IObjectMapper, AutoMapperObjectMapper>()

@@ -1,4 +1,4 @@
-// Stand-in for ABP's Ddd.Domain and local event bus packages (not served here), with an in-memory database; own code.
+// Stand-in for ABP's Ddd.Domain and local event bus packages, and for the database (in memory).
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -18,7 +18,7 @@ namespace Volo.Abp.Domain.Entities
         public TKey Id { get; set; }
     }
 
-    public class EntityNotFoundException(Type entityType, object id) : AbpException($"There is no {entityType.Name} with id {id}.");
+    public class EntityNotFoundException(Type entityType, object id) : AbpException($"No {entityType.Name} {id}");
 }
 
 namespace Volo.Abp.Domain.Entities.Events
@@ -39,7 +39,6 @@ namespace Volo.Abp.EventBus
 
 namespace Volo.Abp.Linq
 {
-    /// <summary>Runs the LINQ of a repository's queryable; the in-memory store needs no provider.</summary>
     public class AsyncQueryableExecuter
     {
         public Task<T> MaxAsync<T>(IQueryable<T> queryable) => Task.FromResult(queryable.Max());
@@ -67,7 +66,6 @@ namespace Volo.Abp.Domain.Repositories
 
 namespace Volo.Abp.Domain.Repositories.MemoryDb
 {
-    /// <summary>The database: one list per entity type, for the life of the application.</summary>
     public class MemoryDatabase : ISingletonDependency
     {
         private readonly ConcurrentDictionary<Type, object> _tables = new();
@@ -84,7 +82,6 @@ namespace Volo.Abp.Domain.Repositories.MemoryDb
         public AsyncQueryableExecuter AsyncExecuter { get; } = new();
         private List<TEntity> Table => ServiceProvider.GetRequiredService<MemoryDatabase>().Table<TEntity>();
 
-        /// <summary>Copies of the stored entities, of the current tenant only while the IMultiTenant filter is enabled.</summary>
         public Task<IQueryable<TEntity>> GetQueryableAsync()
         {
             var tenantId = ServiceProvider.GetRequiredService<ICurrentTenant>().Id;
@@ -114,7 +111,7 @@ namespace Volo.Abp.Domain.Repositories.MemoryDb
 
         public async Task DeleteAsync(Guid id) => await SaveAsync(await GetAsync(id), table => table.RemoveAll(e => e.Id == id));
 
-        /// <summary>Hands the change to every local event handler, and stores it only when none throws.</summary>
+        /// <summary>Stores the change only when no local event handler throws.</summary>
         private async Task SaveAsync(TEntity entity, Action<List<TEntity>> change)
         {
             foreach (var handler in ServiceProvider.GetServices<ILocalEventHandler<EntityChangedEventData<TEntity>>>())

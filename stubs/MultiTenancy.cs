@@ -1,4 +1,4 @@
-// Stand-in for ABP's MultiTenancy, Data and Caching packages (not served here); own code.
+// Stand-in for ABP's MultiTenancy, Data and Caching packages.
 using System.Collections.Immutable;
 using System.Text.Json;
 using Microsoft.Extensions.Caching.Distributed;
@@ -65,7 +65,6 @@ namespace Volo.Abp.Caching
         Task RemoveAsync(TCacheKey key);
     }
 
-    /// <summary>Items as JSON in the registered IDistributedCache, keyed by current tenant, item type and key.</summary>
     public class DistributedCache<TCacheItem, TCacheKey>(IDistributedCache cache, ICurrentTenant currentTenant) : IDistributedCache<TCacheItem, TCacheKey>
     {
         public async Task<TCacheItem> GetAsync(TCacheKey key) =>

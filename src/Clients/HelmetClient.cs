@@ -10,7 +10,6 @@ using Zalvotia.Ics.Helmet.Records.Dtos;
 
 namespace Zalvotia.Ics.Helmet.Clients
 {
-    /// <summary>A helmet or forklift device; Code is its device number.</summary>
     public class HelmetClient : Entity<Guid>, IMultiTenant
     {
         public Guid? TenantId { get; set; }
@@ -105,7 +104,6 @@ namespace Zalvotia.Ics.Helmet.Clients.Ctos
 {
     public class HelmetClientCto;
 
-    /// <summary>The last reading of a device, cached by the device gateway under the client's Id.</summary>
     public class HelmetClientLastRecordCto
     {
         public HelmetRecordDto Record { get; set; }

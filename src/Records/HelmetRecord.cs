@@ -8,7 +8,6 @@ using Zalvotia.Ics.Helmet.Records.Dtos;
 
 namespace Zalvotia.Ics.Helmet.Records
 {
-    /// <summary>One location reading of a device, written by the device gateway.</summary>
     public class HelmetRecord : Entity<Guid>, IMultiTenant
     {
         public Guid? TenantId { get; set; }
