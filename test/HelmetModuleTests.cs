@@ -44,6 +44,7 @@ public class HelmetModuleTests : IAsyncLifetime
         var areas = Get<IHelmetAreaAppService>();
         SignIn();
         await Assert.ThrowsAsync<AbpAuthorizationException>(() => areas.GetListAsync(new()));
+        await Assert.ThrowsAsync<AbpAuthorizationException>(() => areas.GetAllListAsync());
         SignIn("Ics.Helmet.HelmetArea");
         var area = await areas.CreateAsync(new() { Index = 1 });
         await areas.UpdateAsync(area.Id, new() { Index = 5 });
@@ -124,6 +125,8 @@ public class HelmetModuleTests : IAsyncLifetime
     public async Task Settings_round_trip_and_list_all()
     {
         var settings = Get<IHelmetClientSettingAppService>();
+        SignIn();
+        await Assert.ThrowsAsync<AbpAuthorizationException>(() => settings.GetAllListAsync());
         SignIn("Ics.Helmet.HelmetClientSetting");
         var setting = await settings.CreateAsync(new());
         await settings.CreateAsync(new());

@@ -45,6 +45,7 @@ namespace Zalvotia.Ics.Helmet.Areas
 
         public async Task<ListResultDto<HelmetAreaDto>> GetAllListAsync()
         {
+            await CheckGetListPolicyAsync();
             var list = await _repository.GetListAsync();
             return new ListResultDto<HelmetAreaDto>(await MapToGetListOutputDtosAsync(list));
         }

@@ -33,6 +33,7 @@ namespace Zalvotia.Ics.Helmet.Clients
         
          public virtual async Task<ListResultDto<HelmetClientSettingDto>> GetAllListAsync()
         {
+            await CheckGetListPolicyAsync();
             var list = await _repository.GetListAsync();
             return new ListResultDto<HelmetClientSettingDto> (await MapToGetListOutputDtosAsync(list));
         }

@@ -35,7 +35,7 @@ public class HelmetRecordAppService(IHelmetRecordRepository repository, IHelmetC
             // EndTime plus one day makes the end date inclusive: StartTime 1 March 00:00 with
             // EndTime 3 March 00:00 covers records before 4 March 00:00.
             var query = (await _repository.GetQueryableAsync())
-             .Where(x => x.DeviceNo == client.Code && x.RecordTime >= input.StartTime && x.RecordTime < input.EndTime.AddDays(1))
+             .Where(x => x.DeviceNo == client.Code && x.RecordTime >= input.StartTime.Date && x.RecordTime < input.EndTime.Date.AddDays(1))
              .OrderBy(x => x.RecordTime);
             var entities = await _repository.AsyncExecuter.ToListAsync(query);
 
