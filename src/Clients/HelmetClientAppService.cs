@@ -93,10 +93,10 @@ public class HelmetClientAppService : CrudAppService<
 
         // One cache lookup per listed device; a device with no cached reading gets a null
         // LastRecord instead of failing.
-        foreach(var record in result)
+        foreach(var client in result)
         {
-            var lastRecord = await _lastRecordCache.GetAsync(record.Id);
-            record.LastRecord = lastRecord?.Record;
+            var lastRecord = await _lastRecordCache.GetAsync(client.Id);
+            client.LastRecord = lastRecord?.Record;
         }
 
         return result;
